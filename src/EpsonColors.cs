@@ -1,0 +1,11 @@
+namespace PrinterSupport
+{
+    /// <summary>
+    /// Not referenced in these files.
+    /// </summary>
+    public enum EpsonColors
+    {
+        Primary = 1,
+        Secondary = 2
+    }
+}
