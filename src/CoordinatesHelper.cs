@@ -32,9 +32,11 @@ namespace PrinterSupport
             // 21s.
             nseconds = (nMinutes - Math.Floor(nMinutes)) * 60;          //Passa segundos para float.
             nMinutes = Math.Floor(nMinutes);                            //Minutos, Inteiro
-            // Rounding can give 60 seconds without carrying into minutes, e.g. 59.9996 rounds to
-            // 60.000 at three places.
+            // Rounding can give 60 seconds, e.g. 59.9996 rounds to 60.000 at three places, so they
+            // carry into minutes and 60 minutes into degrees.
             nseconds = Math.Round(nseconds, SecondResolution);             //Resolução dos segundos.
+            if (nseconds >= 60) { nseconds -= 60; nMinutes++; }
+            if (nMinutes >= 60) { nMinutes -= 60; nDegree++; }
 
             //Obtém o sinal da coordenada.
             if (Type == enumLongLat.Latitude)
@@ -78,7 +80,7 @@ namespace PrinterSupport
             // width, e.g. 5.5 with 2 gives "05.5".
             if (Math.Floor(Value).ToString().Length < Zeros)
             {
-                return Value.ToString().PadLeft(Zeros, '0');
+                return new string('0', Zeros - Math.Floor(Value).ToString().Length) + Value.ToString();
             }
             else
                 return Value.ToString();
