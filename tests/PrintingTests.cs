@@ -69,8 +69,9 @@ namespace PrinterSupport.Tests
         {
             Assert.Contains("[Original]", Receipt(true, "1234567", "Banco X"));
             Assert.Contains("Cheque N" + Deg + " 1234567 do Banco: Banco X a ordem", Receipt(false, "1234567", "Banco X"));
-            Assert.Contains("[Duplicado]", Receipt(false, "dinheiro"));
-            Assert.Contains("Numerario.", Receipt(false, "dinheiro"));
+            string numerario = Receipt(false, "dinheiro");
+            Assert.Contains("[Duplicado]", numerario);
+            Assert.Contains("Numerario.", numerario);
             Assert.Contains("Outra forma de pagamento.", Receipt(false));
         }
 
