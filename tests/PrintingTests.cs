@@ -67,8 +67,9 @@ namespace PrinterSupport.Tests
         [Fact]
         public void PrintReceipt_NamesCopyAndPayment()
         {
-            Assert.Contains("[Original]", Receipt(true, "1234567", "Banco X"));
-            Assert.Contains("Cheque N" + Deg + " 1234567 do Banco: Banco X a ordem", Receipt(false, "1234567", "Banco X"));
+            string cheque = Receipt(true, "1234567", "Banco X");
+            Assert.Contains("[Original]", cheque);
+            Assert.Contains("Cheque N" + Deg + " 1234567 do Banco: Banco X a ordem", cheque);
             string numerario = Receipt(false, "dinheiro");
             Assert.Contains("[Duplicado]", numerario);
             Assert.Contains("Numerario.", numerario);
