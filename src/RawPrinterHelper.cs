@@ -82,9 +82,9 @@ namespace PrinterSupport
 			DOCINFOA di = new DOCINFOA();
 			di.pDocName = jobName;
 			di.pOutputFile = null;
-			// A null data type leaves the printer default in use; the bytes sent are ESC/POS
-			// commands and text.
-			di.pDataType = null;
+			// The bytes sent are ESC/POS commands and text, so they go as RAW whatever the
+			// printer default is.
+			di.pDataType = "RAW";
 
 			// Notify the printer of a new document
 			if (false == StartDocPrinterAPI(hPrinter, 1, di))
@@ -92,9 +92,9 @@ namespace PrinterSupport
 				// If StartDocPrinter fails then close the printer handle and
 				// throw an exception back to the caller
 				int lastErr = Marshal.GetLastWin32Error();
-				// Closed here but the static handle keeps its old value, so later calls do not see
-				// IntPtr.Zero.
+				// Reset after closing so later calls see no open printer.
 				ClosePrinterAPI(hPrinter);
+				hPrinter = IntPtr.Zero;
 
 				throw new Win32Exception(lastErr);
 			}
@@ -114,6 +114,7 @@ namespace PrinterSupport
 			{
 				int lastErr = Marshal.GetLastWin32Error();
 				ClosePrinterAPI(hPrinter);
+				hPrinter = IntPtr.Zero;
 
 				throw new Win32Exception(lastErr);
 			}
@@ -170,6 +171,7 @@ namespace PrinterSupport
 			{
 				int lastErr = Marshal.GetLastWin32Error();
 				ClosePrinterAPI(hPrinter);
+				hPrinter = IntPtr.Zero;
 				
 				throw new Win32Exception(lastErr);
 			}
@@ -194,6 +196,7 @@ namespace PrinterSupport
 			{
 				int lastErr = Marshal.GetLastWin32Error();
 				ClosePrinterAPI(hPrinter);
+				hPrinter = IntPtr.Zero;
 
 				throw new Win32Exception(lastErr);
 			}
@@ -209,9 +212,9 @@ namespace PrinterSupport
 				throw new Exception("A impressora ainda não se encontra aberta para a impressão.");
 			// We're finished with the print job so close the
 			// printer job and close the printer handle
-			EndDocPrinterAPI(hPrinter); 
+			bool success = EndDocPrinterAPI(hPrinter); 
 
-			bool success = ClosePrinterAPI(hPrinter);
+			success = ClosePrinterAPI(hPrinter) && success;
 			// Reset so the next StartJob and the guards above see no open printer.
 			hPrinter = IntPtr.Zero;//invalida o worker
 			return success;

@@ -77,7 +77,7 @@ namespace PrinterSupport.Tests
         }
 
         [Fact]
-        public void MissingPrinter_Throws()
+        public void MissingOrFailedPrinter_Throws()
         {
             string missing = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"));
             foreach (string name in new[] { "", missing })
@@ -90,6 +90,11 @@ namespace PrinterSupport.Tests
 
             Exception e = Assert.Throws<Exception>(() => RawPrinterHelper.StartPage());
             Assert.Equal("A impressora ainda não se encontra aberta para a impressão.", e.Message);
+
+            // A failed write closes the job, so a later EndJob finds no open printer.
+            Assert.True(RawPrinterHelper.StartJob("full", "/dev/full") && RawPrinterHelper.StartPage());
+            Assert.Throws<Win32Exception>(() => RawPrinterHelper.PrintData("x"));
+            Assert.Equal(e.Message, Assert.Throws<Exception>(() => RawPrinterHelper.EndJob()).Message);
         }
 
         [Fact]
