@@ -209,10 +209,10 @@ namespace PrinterSupport
 				{
 					try
 					{
-                        string line2 = "###############################";
-                        RawPrinterHelper.PrintData(EpsonTMT88IV.GetCenteredString(line2, EpsonTMT88IV.PaperLength, true));
+                        string line = "###############################";
+                        RawPrinterHelper.PrintData(EpsonTMT88IV.GetCenteredString(line, EpsonTMT88IV.PaperLength, true));
                         RawPrinterHelper.PrintData(EpsonTMT88IV.GetCenteredString("#  CYNOTRO - SISTEMA GPS #", EpsonTMT88IV.PaperLength, true));
-                        RawPrinterHelper.PrintData(EpsonTMT88IV.GetCenteredString(line2, EpsonTMT88IV.PaperLength, true));
+                        RawPrinterHelper.PrintData(EpsonTMT88IV.GetCenteredString(line, EpsonTMT88IV.PaperLength, true));
                         RawPrinterHelper.PrintData(CRLF);
 
                         SetPrintTextColor2(true);
